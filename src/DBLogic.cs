@@ -161,7 +161,7 @@ namespace GalneLix.DirectDBSupport
             dbObj.Provider = (string.IsNullOrWhiteSpace(dbObj.Provider)) ? "SQL" : dbObj.Provider;
             
             if (!dbObj.UseConnectionString)
-            {   if (string.IsNullOrWhiteSpace(dbObj.Datasource.Trim()))
+            {   if (string.IsNullOrWhiteSpace(dbObj.Datasource))
                 {
                     string errorText = "DBSupport." + funcName + ": Datasource is empty or null";
                     dbObj.ErrorDetails = errorText;
@@ -178,7 +178,7 @@ namespace GalneLix.DirectDBSupport
                 // data source alone.
                 if (Provider.ToUpper() != "ORACLE" )
                 {
-                   if (string.IsNullOrWhiteSpace(dbObj.Database.Trim()))
+                   if (string.IsNullOrWhiteSpace(dbObj.Database))
                     {
                         string errorText = "DBSupport." + funcName + ": Database name is empty or null";
                         dbObj.ErrorDetails = errorText;
@@ -191,7 +191,7 @@ namespace GalneLix.DirectDBSupport
                         return false;
                     }
                 }
-                if (string.IsNullOrWhiteSpace(dbObj.UserName.Trim()))
+                if (string.IsNullOrWhiteSpace(dbObj.UserName))
                 {
                     string errorText = "DBSupport." + funcName + ": Username is empty or null";
                     dbObj.ErrorDetails = errorText;
@@ -205,8 +205,6 @@ namespace GalneLix.DirectDBSupport
                     return false;
                 }
 
-                // The password is not trimmed, so a null password fails validation instead of
-                // throwing.
                 if (string.IsNullOrWhiteSpace(dbObj.Password))
                 {
                     string errorText = "DBSupport." + funcName + ": User Password is empty or null";
@@ -225,7 +223,7 @@ namespace GalneLix.DirectDBSupport
             }
             else
             {
-                if (string.IsNullOrWhiteSpace(dbObj.ConnectionString.Trim()))
+                if (string.IsNullOrWhiteSpace(dbObj.ConnectionString))
                 {
                     string errorText = "DBSupport." + funcName + ": Connection String is empty or null";
                     dbObj.ErrorDetails = errorText;
@@ -259,9 +257,7 @@ namespace GalneLix.DirectDBSupport
                 {
                     dbObj.ConnectionString = "user id=" + dbObj.UserName + ";password=" +
                                                 dbObj.Password + ";data source=" + dbObj.Datasource + ";";
-                    // A null DBAPrivilege throws here on Trim, so Oracle settings need it to be at
-                    // least an empty string.
-                    if (!string.IsNullOrEmpty(dbObj.DBAPrivilege.Trim()))
+                    if (!string.IsNullOrWhiteSpace(dbObj.DBAPrivilege))
                     {
                         dbObj.ConnectionString = dbObj.ConnectionString  + "DBA Privilege=" + dbObj.DBAPrivilege + ";";
                     }

@@ -3,6 +3,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using GalneLix.DirectDBSupport;
 using SqlServer;
 using Xunit;
@@ -61,7 +63,7 @@ namespace Tests
         [Fact]
         public void MissingSettingFailsValidationWithoutEvent()
         {
-            DBSupport dbSupport = Create("SQL", "");
+            DBSupport dbSupport = Create("SQL", null);
 
             dbSupport.getConnectionStatus();
 
@@ -71,6 +73,31 @@ namespace Tests
         }
 
         #endregion Validation
+
+        #region Oracle
+
+        [Fact]
+        public void OracleReachesTheClientWithOrWithoutDBAPrivilege()
+        {
+            TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
+            unused.Start();
+            string oracleSource = "127.0.0.1:" + ((IPEndPoint)unused.LocalEndpoint).Port + "/XE";
+            unused.Stop();
+            DBSupport dbSupport = Create("Oracle", oracleSource);
+
+            dbSupport.getConnectionStatus();
+
+            Assert.Equal("Error", dbSupport.Status);
+            Assert.Contains("ORA-", dbSupport.ErrorDetails);
+            Assert.Single(events);
+            Assert.Equal("user id=sa;password=pw;data source=" + oracleSource + ";", dbSupport.ConnectionString);
+
+            dbSupport.DBAPrivilege = "SYSDBA";
+            dbSupport.getConnectionStatus();
+            Assert.EndsWith(";DBA Privilege=SYSDBA;", dbSupport.ConnectionString);
+        }
+
+        #endregion Oracle
 
         #region SQL Server
 
