@@ -122,8 +122,8 @@ namespace GalneLix.DirectDBSupport
         }
 
         /// <summary>
-        /// The scalar is cast with "as string", so a numeric, date or DBNull result comes back as
-        /// null, not as its text.
+        /// The scalar is converted to its text, so a database null or no row comes back as an
+        /// empty string.
         /// </summary>
         public string GetStringUsingQuery(string sqlQuery, GalneLix.DirectDBSupport.DBSupport dbSupport)
         {
@@ -137,7 +137,7 @@ namespace GalneLix.DirectDBSupport
                     logArchitect.DebugFormat("DBSupport.getStringUsingQuery - Connection Opened");
                 }
 
-                 value = cmd.ExecuteScalar() as string;
+                 value = Convert.ToString(cmd.ExecuteScalar());
                  
                 dbSupport.Status = "Completed";
                 if (logArchitect.IsDebugEnabled)

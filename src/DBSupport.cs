@@ -90,10 +90,8 @@ namespace GalneLix.DirectDBSupport
                 if (logArchitect.IsErrorEnabled)
                 {
                     logArchitect.ErrorFormat("DBSupport.getConnectionStatus Error - {0}", e.Message);
-                    // The exception parameters are set only while error logging is enabled, unlike
-                    // the validation path, which always sets them.
-                    ExceptionParams.Set(e.Message);
                 }
+                ExceptionParams.Set(e.Message);
 
                 if (this.ExceptionEvent != null)
                 {
@@ -143,8 +141,8 @@ namespace GalneLix.DirectDBSupport
                 if (logArchitect.IsErrorEnabled)
                 {
                     logArchitect.ErrorFormat("DBSupport.executeManipulationQuery Error - {0}", e.Message);
-                    ExceptionParams.Set(e.Message);
                 }
+                ExceptionParams.Set(e.Message);
 
                 if (this.ExceptionEvent != null)
                 {
@@ -164,8 +162,7 @@ namespace GalneLix.DirectDBSupport
         [MethodDescriptionAttribute("Execute a query to retrieve a single string from the database")]
         public string getStringUsingQuery(string sqlQuery)
         {
-            // An error returns an empty string, while a non-string scalar returns null from
-            // DBLogic.
+            // An error returns an empty string.
             string stringValue = string.Empty;
             try
             {
@@ -187,8 +184,8 @@ namespace GalneLix.DirectDBSupport
                 if (logArchitect.IsErrorEnabled)
                 {
                     logArchitect.ErrorFormat("DBSupport.getStringUsingQuery Error - {0}", e.Message);
-                    ExceptionParams.Set(e.Message);
                 }
+                ExceptionParams.Set(e.Message);
 
                 if (this.ExceptionEvent != null)
                 {
@@ -233,8 +230,8 @@ namespace GalneLix.DirectDBSupport
                 if (logArchitect.IsErrorEnabled)
                 {
                     logArchitect.ErrorFormat("DBSupport.getRowUsingQuery Error - {0}", e.Message);
-                    ExceptionParams.Set(e.Message);
                 }
+                ExceptionParams.Set(e.Message);
 
                 if (this.ExceptionEvent != null)
                 {

@@ -128,6 +128,7 @@ namespace Tests
             dbSupport.executeManipulationQuery("CREATE TABLE fruit (name TEXT); INSERT INTO fruit VALUES ('apple')");
 
             Assert.Equal("apple", dbSupport.getStringUsingQuery("SELECT name FROM fruit"));
+            Assert.Equal("1", dbSupport.getStringUsingQuery("SELECT COUNT(*) FROM fruit"));
         }
 
         [Fact]
