@@ -33,7 +33,7 @@ namespace GalneLix.DirectDBSupport
         /// Every cell is converted to a string, and database nulls become empty strings, so column
         /// types are lost in the result.
         /// </summary>
-        public DirectCollection<DirectRow> getRowUsingQuery(string sqlQuery, GalneLix.DirectDBSupport.DBSupport dbSupport)
+        public DirectCollection<DirectRow> getRowUsingQuery(string sqlQuery, DBSupport dbSupport)
         {
             DirectCollection<DirectRow> table = new DirectCollection<DirectRow>();
 
@@ -60,8 +60,7 @@ namespace GalneLix.DirectDBSupport
                     DirectRow newRow = new DirectRow();
                     for (int j = 0; j < dt.Columns.Count; ++j)
                     {
-                        object valueD = Convert.ToString(dt.Rows[i][j]);
-                        newRow.Cells.Add(valueD.ToString());
+                        newRow.Cells.Add(Convert.ToString(dt.Rows[i][j]));
                     }
                     table.Add(newRow);
                 }
@@ -81,7 +80,7 @@ namespace GalneLix.DirectDBSupport
         /// Opening the connection is the only check; a failure throws to the caller, so this never
         /// returns false.
         /// </summary>
-        public bool VerifyConnection(GalneLix.DirectDBSupport.DBSupport dbSupport)
+        public bool VerifyConnection(DBSupport dbSupport)
         {
             using (IDbConnection con = Factory.CreateConnection())
             {
@@ -96,7 +95,7 @@ namespace GalneLix.DirectDBSupport
         /// Returns the count reported by ExecuteNonQuery, which is -1 for statements that affect no
         /// rows, such as DDL.
         /// </summary>
-        public int ExecuteManipulationQuery(string sqlQuery, GalneLix.DirectDBSupport.DBSupport dbSupport)
+        public int ExecuteManipulationQuery(string sqlQuery, DBSupport dbSupport)
         {
             int execValue = 0;
             using (IDbConnection con = Factory.CreateConnection(dbSupport.ConnectionString))
@@ -125,7 +124,7 @@ namespace GalneLix.DirectDBSupport
         /// The scalar is converted to its text, so a database null or no row comes back as an
         /// empty string.
         /// </summary>
-        public string GetStringUsingQuery(string sqlQuery, GalneLix.DirectDBSupport.DBSupport dbSupport)
+        public string GetStringUsingQuery(string sqlQuery, DBSupport dbSupport)
         {
             string value = string.Empty;
             using (IDbConnection con = Factory.CreateConnection(dbSupport.ConnectionString))
@@ -154,7 +153,7 @@ namespace GalneLix.DirectDBSupport
         /// Defaults an empty provider to SQL and records the first missing setting in ErrorDetails
         /// and Status, returning false without throwing.
         /// </summary>
-        public bool Validate(string funcName, GalneLix.DirectDBSupport.DBSupport dbObj)
+        public bool Validate(string funcName, DBSupport dbObj)
         {
             // This writes through the Provider property, so dbLogic.Provider is kept in step with
             // the default.
@@ -243,7 +242,7 @@ namespace GalneLix.DirectDBSupport
         /// Overwrites ConnectionString from the separate settings; when UseConnectionString is true
         /// the supplied string is left as is.
         /// </summary>
-        public void GetConnectionString(GalneLix.DirectDBSupport.DBSupport dbObj)
+        public void GetConnectionString(DBSupport dbObj)
         {
             if (!dbObj.UseConnectionString)
             {
