@@ -18,7 +18,7 @@ namespace GalneLix.DirectDBSupport
         {
             get
             {
-                if (Provider == "SQL")
+                if (Provider == Constants.SQL)
                 {
                     return new SQLFactory();
                 }
@@ -157,7 +157,7 @@ namespace GalneLix.DirectDBSupport
         {
             // This writes through the Provider property, so dbLogic.Provider is kept in step with
             // the default.
-            dbObj.Provider = (string.IsNullOrWhiteSpace(dbObj.Provider)) ? "SQL" : dbObj.Provider;
+            dbObj.Provider = (string.IsNullOrWhiteSpace(dbObj.Provider)) ? Constants.SQL : dbObj.Provider;
             
             if (!dbObj.UseConnectionString)
             {   if (string.IsNullOrWhiteSpace(dbObj.Datasource))
@@ -175,7 +175,7 @@ namespace GalneLix.DirectDBSupport
                 }
                 // Only non-Oracle providers need a database name; Oracle takes the target from the
                 // data source alone.
-                if (Provider.ToUpper() != "ORACLE" )
+                if (Provider.ToUpper() != Constants.ORACLE )
                 {
                    if (string.IsNullOrWhiteSpace(dbObj.Database))
                     {
@@ -246,7 +246,7 @@ namespace GalneLix.DirectDBSupport
         {
             if (!dbObj.UseConnectionString)
             {
-                if (Provider == "SQL")
+                if (Provider == Constants.SQL)
                 {
                     dbObj.ConnectionString = "user id=" + dbObj.UserName + ";password=" +
                                                 dbObj.Password + ";data source=" + dbObj.Datasource + ";initial catalog=" +
